@@ -3,7 +3,6 @@ using TALDAREN.Plugin.MesSuite.Abstractions.Models;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Volo.Abp.Data;
 
 namespace TALDAREN.Plugin.FlowManagement.Abstractions
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using TALDAREN.Unit.RuntimeValue.Models;
-using WELDEREX.Flow.Kernel.Exceptions;
 using System.Threading;
 
 namespace TALDAREN.Plugin.FlowManagement.Abstractions;
@@ -21,7 +20,7 @@ public interface IFlowVariableService
     /// <param name="readRetryCount">读取重试次数</param>
     /// <param name="readRetryDelay">读取重试间隔</param>
     /// <param name="traceId">指定跟踪Id,一般使用当前流程Id</param>
-    Task<IVariableValue> ReadValueAsync(WELDEREX.Flow.Kernel.Activity currentActivity, string varName, int readRetryCount = 0, int readRetryDelay = 0, System.Guid? traceId = null);
+    Task<IVariableValue> ReadValueAsync(SYC.Flow.Kernel.Activity currentActivity, string varName, int readRetryCount = 0, int readRetryDelay = 0, System.Guid? traceId = null);
 
     /// <summary>
     /// 读取变量
@@ -31,7 +30,7 @@ public interface IFlowVariableService
     /// <param name="readRetryCount">读取重试次数</param>
     /// <param name="readRetryDelay">读取重试间隔</param>
     /// <param name="traceId">指定跟踪Id,一般使用当前流程Id</param>
-    Task<IReadOnlyDictionary<string, IVariableValue>> ReadValueAsync(WELDEREX.Flow.Kernel.Activity currentActivity, IReadOnlyList<string> varNames, int readRetryCount = 0, int readRetryDelay = 0, System.Guid? traceId = null);
+    Task<IReadOnlyDictionary<string, IVariableValue>> ReadValueAsync(SYC.Flow.Kernel.Activity currentActivity, IReadOnlyList<string> varNames, int readRetryCount = 0, int readRetryDelay = 0, System.Guid? traceId = null);
 
     #endregion
 
@@ -48,7 +47,7 @@ public interface IFlowVariableService
     /// <param name="writeRetryDelay">读取重试间隔</param>
     /// <param name="traceId">指定跟踪Id,一般使用当前流程Id</param>
     /// <returns>写入成功返回true，失败返回false</returns>
-    Task<bool> WriteValueAsync(WELDEREX.Flow.Kernel.Activity currentActivity, string varName, object varValue, CancellationToken cancellationToken,
+    Task<bool> WriteValueAsync(SYC.Flow.Kernel.Activity currentActivity, string varName, object varValue, CancellationToken cancellationToken,
         int writeRetryCount = 0, int writeRetryDelay = 0, System.Guid? traceId = null);
 
     /// <summary>
@@ -62,7 +61,7 @@ public interface IFlowVariableService
     /// <param name="traceId">指定跟踪Id,一般使用当前流程Id</param>
     /// <returns>写入成功返回true，失败返回false</returns>
     /// <remarks>建议使用此方法写入，允许变量属于不同设备，系统会做分组再创建设备写入</remarks>
-    Task WriteValueAsync(WELDEREX.Flow.Kernel.Activity currentActivity, Dictionary<string, object> valueMaps, CancellationToken cancellationToken,
+    Task WriteValueAsync(SYC.Flow.Kernel.Activity currentActivity, Dictionary<string, object> valueMaps, CancellationToken cancellationToken,
         int writeRetryCount = 0, int writeRetryDelay = 0, System.Guid? traceId = null);
 
     /// <summary>
@@ -76,18 +75,18 @@ public interface IFlowVariableService
     /// <returns>写入成功返回true，失败返回false</returns>
     /// <remarks>建议使用此方法写入，允许变量属于不同设备，系统会做分组再创建设备写入</remarks>
 
-    Task WriteValueAsync(WELDEREX.Flow.Kernel.Activity currentActivity, Dictionary<string, object> valueMaps,
+    Task WriteValueAsync(SYC.Flow.Kernel.Activity currentActivity, Dictionary<string, object> valueMaps,
         int writeRetryCount = 0, int writeRetryDelay = 0, System.Guid? traceId = null)
     {
         return WriteValueAsync(currentActivity, valueMaps, System.Threading.CancellationToken.None, writeRetryCount, writeRetryDelay, traceId);
     }
 
 
-    Task<bool> WriteValueWithResultAsync(WELDEREX.Flow.Kernel.Activity currentActivity, Dictionary<string, object> valueMaps, CancellationToken cancellationToken,
+    Task<bool> WriteValueWithResultAsync(SYC.Flow.Kernel.Activity currentActivity, Dictionary<string, object> valueMaps, CancellationToken cancellationToken,
         int writeRetryCount = 0, int writeRetryDelay = 0, System.Guid? traceId = null);
 
 
-    Task<bool> WriteValueWithResultAsync(WELDEREX.Flow.Kernel.Activity currentActivity, Dictionary<string, object> valueMaps,
+    Task<bool> WriteValueWithResultAsync(SYC.Flow.Kernel.Activity currentActivity, Dictionary<string, object> valueMaps,
         int writeRetryCount = 0, int writeRetryDelay = 0, System.Guid? traceId = null)
     {
         return WriteValueWithResultAsync(currentActivity, valueMaps, System.Threading.CancellationToken.None, writeRetryCount, writeRetryDelay, traceId);

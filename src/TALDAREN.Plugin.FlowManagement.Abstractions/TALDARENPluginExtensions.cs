@@ -1,13 +1,10 @@
 using TALDAREN.Plugin.FlowManagement.Abstractions.Implements;
 using TALDAREN.Plugin.MesSuite.Abstractions.Enums;
-using TALDAREN.Plugin.MesSuite.Abstractions.Extensions;
 using TALDAREN.Plugin.MesSuite.Abstractions.Models;
 using KissUtil;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using System;
-using Volo.Abp.Modularity;
 
 namespace TALDAREN.Plugin.FlowManagement.Abstractions
 {

@@ -1,5 +1,4 @@
 using TALDAREN.Plugin.MesSuite.Abstractions.Models;
-using Volo.Abp.Modularity;
 
 namespace TALDAREN.Plugin.FlowManagement.Abstractions
 {

@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using TALDAREN.Unit.RuntimeValue.Abstractions;
 using TALDAREN.Unit.RuntimeValue.Models;
-using WELDEREX.Flow.Kernel;
+using SYC.Flow.Kernel;
 
 namespace TALDAREN.Plugin.FlowManagement.Abstractions.Implements;
 

@@ -1,6 +1,6 @@
 using Microsoft.Extensions.Logging;
-using WELDEREX.Flow.Kernel.Model;
-using WELDEREX.Flow.Kernel;
+using SYC.Flow.Kernel.Model;
+using SYC.Flow.Kernel;
 using System;
 using TALDAREN.Plugin.MesSuite.Abstractions.Models;
 

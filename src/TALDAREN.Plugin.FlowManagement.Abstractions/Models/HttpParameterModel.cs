@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.Serialization;
 using TALDAREN.Plugin.FlowManagement.Abstractions.Enums;
-using WELDEREX.Flow.Kernel;
+using SYC.Flow.Kernel;
 
 namespace TALDAREN.Plugin.FlowManagement.Abstractions.Models
 {

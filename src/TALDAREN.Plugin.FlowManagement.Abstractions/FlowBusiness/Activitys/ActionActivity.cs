@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using TALDAREN.Plugin.FlowManagement.Abstractions.Enums;
 using Microsoft.Extensions.Logging;
 using SYC.Flow.Kernel;
-using TALDAREN.Plugin.FlowManagement.Abstractions.Manager;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;

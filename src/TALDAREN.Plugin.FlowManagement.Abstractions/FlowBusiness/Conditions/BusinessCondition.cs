@@ -1,9 +1,7 @@
 using System;
 using System.ComponentModel;
-using WELDEREX.Flow.Kernel;
-using WELDEREX.Flow.Kernel.Configuration;
-using WELDEREX.Flow.Kernel.Enums;
-using WELDEREX.Flow.Kernel.Xml;
+using SYC.Flow.Kernel;
+using SYC.Flow.Kernel.Enums;
 using System.Runtime.Serialization;
 
 namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Conditions;

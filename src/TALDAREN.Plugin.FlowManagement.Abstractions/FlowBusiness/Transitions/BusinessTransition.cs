@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using WELDEREX.Flow.Kernel; 
+using SYC.Flow.Kernel; 
 
 namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Transitions;
 

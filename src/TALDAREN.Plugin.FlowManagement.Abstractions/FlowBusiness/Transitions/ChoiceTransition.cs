@@ -1,9 +1,6 @@
 using System;
-using WELDEREX.Flow.Kernel;
-using WELDEREX.Flow.Kernel.Xml;
+using SYC.Flow.Kernel;
 
-using WELDEREX.Flow.Kernel.Log;
-using WELDEREX.Flow.Kernel.Configuration;
 using TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Conditions;
 
 namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Transitions;

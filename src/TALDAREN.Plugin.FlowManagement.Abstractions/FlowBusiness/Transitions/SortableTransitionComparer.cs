@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using WELDEREX.Flow.Kernel.Log;
 
 namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Transitions;
 

@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Logging;
-using WELDEREX.Flow.Kernel;
+using SYC.Flow.Kernel;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
-using WELDEREX.Flow.Kernel;
+using SYC.Flow.Kernel;
 
 namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Variables;
 

@@ -109,7 +109,7 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
                 string keyLabel = (curObj.KeyLabel == null) ? "" : curObj.KeyLabel;
                 dq.KeyInfo = (e.LevelKey == null) ? keyInfo : e.LevelKey;
                 dq.KeyLabel = (e.LevelLabel == null) ? keyLabel : e.LevelLabel;
-                this.Flow.AddTask(dq, this);
+                this.Flow.AddTask(new FlowItem[] { dq }, this);
             }
             this.Flow.CurrentTaskId = dq.TaskID;
             this.Flow.Logger.LogMessage($"Enter，TaskID={dq.TaskID}", this.Name, LogLevel.Information);

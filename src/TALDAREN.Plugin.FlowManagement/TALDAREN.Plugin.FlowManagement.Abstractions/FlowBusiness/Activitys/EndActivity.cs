@@ -66,7 +66,7 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
             string keyLabel = (curObj.KeyLabel == null) ? "" : curObj.KeyLabel;
             flowItem.KeyInfo = (e.LevelKey == null) ? keyInfo : e.LevelKey;
             flowItem.KeyLabel = (e.LevelLabel == null) ? keyLabel : e.LevelLabel;
-            this.Flow.AddTask(flowItem, this);
+            this.Flow.AddTask(new FlowItem[] { flowItem }, this);
             this.Flow.CurrentTaskId = flowItem.TaskID;
             return base.EnterAsync(e);
         }

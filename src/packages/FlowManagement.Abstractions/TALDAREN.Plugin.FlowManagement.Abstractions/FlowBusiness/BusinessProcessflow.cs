@@ -13,7 +13,6 @@ using SYC.Flow.Kernel;
 using SYC.Flow.Kernel.Enums;
 using SYC.Flow.Kernel.Interface;
 using TALDAREN.Plugin.MesSuite.Abstractions;
-using TALDAREN.Plugin.FlowManagement.Abstractions.Exceptions;
 using TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Transitions;
 
 namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness

@@ -1,9 +1,6 @@
-using TALDAREN.Plugin.FlowManagement.Abstractions.Exceptions;
 using TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness;
 using SYC.Flow.Kernel;
-using SYC.Flow.Kernel.Data;
 using SYC.Flow.Kernel.Enums;
-using SYC.Flow.Kernel.Extended;
 using System;
 using System.Diagnostics;
 using System.Collections.Generic;
