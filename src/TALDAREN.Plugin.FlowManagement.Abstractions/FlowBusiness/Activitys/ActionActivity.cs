@@ -29,7 +29,7 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
         public override async Task<bool> CanEnterAsync(ProcessflowEventArgs args)
         {
             bool cancel = false;
-            if (Action == ActivityAction.Enter)
+            if (Action == ActivityAction.QueryEnter)
             {
                 cancel = await InvokeAsync(args).ConfigureAwait(false);
             }
