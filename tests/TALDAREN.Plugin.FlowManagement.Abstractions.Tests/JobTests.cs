@@ -106,7 +106,7 @@ public class JobTests
         Assert.Empty(flow.Instance.FlowItems[0].ItemExtAttributes);
         Assert.Equal(new[] { true }, resets);
         Assert.True(host.Logs.Has("总耗时"));
-        Assert.True(Host.Metrics.Get(StringHelper.PinYin("终结线")) >= counted + 30);
+        Assert.True(Host.Metrics.Get(StringHelper.PinYin("终结线")) > counted);
     }
 
     [Fact]

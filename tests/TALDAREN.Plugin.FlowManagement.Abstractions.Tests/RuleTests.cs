@@ -222,7 +222,22 @@ public class RuleTests
 
         await flow.RunAsync("D");
 
-        Assert.InRange(flow.Instance.FlowItems[1].ElapsedMilliseconds.Value, 100, 10_000);
+        // 计时器与 DateTime.Now 的精度不同，留出几毫秒
+        Assert.InRange(flow.Instance.FlowItems[1].ElapsedMilliseconds.Value, 90, 10_000);
+    }
+
+    [Theory]
+    [InlineData(ActivityAction.QueryEnter, false, "")]
+    [InlineData(ActivityAction.QueryExit, true, "Act")]
+    [InlineData(ActivityAction.Exit, true, "")]
+    public async Task ActionActivity_FailingActionIsLoggedAndStopsOnlyItsQuery(ActivityAction action, bool entered, string rest)
+    {
+        var host = new Host();
+        var flow = host.Flow(new RecordingAction { Name = "Act", Alias = "Act", Action = action, Moments = new List<string>(), Fail = true });
+
+        Assert.Equal(rest, await flow.RunAsync("Act"));
+        Assert.Equal(entered, flow.Instance.FlowItems.Any(i => i.TaskName == "Act"));
+        Assert.True(host.Logs.Has("action failed"));
     }
 
     [Fact]
