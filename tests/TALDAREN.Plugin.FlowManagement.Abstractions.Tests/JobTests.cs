@@ -50,11 +50,14 @@ public class JobTests
     {
         var host = new Host();
         var published = new List<ProcessFlowEto>();
+        var deliveries = new List<ProductDeliveryEto>();
         host.EventBus.Subscribe<ProcessFlowEto>(e => { published.Add(e); return Task.CompletedTask; });
+        host.EventBus.Subscribe<ProductDeliveryEto>(e => { deliveries.Add(e); return Task.CompletedTask; });
         var start = new BusinessActivity { Name = "Start", Alias = "S", PublishFlowEvent = true, EventSynchronous = true, StopwatchType = StopwatchType.Start };
         start.ExtendedProperty.Add(new BusinessProperty { Name = "结果", Value = "OK", WriteIntoDataItems = true });
+        start.ExtendedProperty.Add(new BusinessProperty { Name = "批次", Value = "B1", WriteIntoDataItems = true, FlowItemKey = "Lot" });
         start.ExtendedProperty.Add(new BusinessProperty { Name = "备注", Value = "x" });
-        var flow = host.Flow(start, new BusinessActivity { Name = "A", Alias = "A" }, new EndActivity { Name = "End", Alias = "E" },
+        var flow = host.Flow(start, new BusinessActivity { Name = "A", Alias = "A", PublishDeliveryEvent = true }, new EndActivity { Name = "End", Alias = "E" },
             Host.Go("Start", "A"), Host.Go("A", "End"));
         var phases = new List<string>();
         flow.OnEnterAsync += (s, e) => { phases.Add("enter " + ((Activity)s).Name); return Task.CompletedTask; };
@@ -70,11 +73,12 @@ public class JobTests
         Assert.Equal(new[] { 2, 3 }, steps.Select(i => i.TaskSeq));
         Assert.All(steps, i => Assert.Equal(("00", "K", "L", FlowItemStatus.Finished), (i.LevelCode, i.KeyInfo, i.KeyLabel, i.TaskStat)));
         Assert.Equal(flow.Instance.FlowItems.Skip(1), added);
-        Assert.Equal("OK", flow.DataItems["结果_Value"]);
+        Assert.Equal(("OK", "B1"), (flow.DataItems["结果_Value"], flow.DataItems["Lot_Value"]));
         Assert.Null(flow.DataItems["备注_Value"]);
         var published1 = Assert.Single(published);
         Assert.Equal("Start", published1.Name);
         Assert.Same(flow.Instance, published1.FlowItems["FlowInstance"]);
+        Assert.Equal("A", Assert.Single(deliveries).Name);
         Assert.NotNull(flow.Instance.Stopwatch);
         Assert.Equal(new[] { "enter Start", "execute Start", "exit Start", "enter A", "execute A", "exit A", "enter End", "execute End" }, phases);
     }
