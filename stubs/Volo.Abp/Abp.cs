@@ -60,10 +60,12 @@ namespace Volo.Abp.EventBus.Local
             {
                 return Task.CompletedTask;
             }
+            Func<object, Task>[] subscribed;
             lock (handlers)
             {
-                return Task.WhenAll(handlers.Select(h => h(eventData)).ToList());
+                subscribed = handlers.ToArray();
             }
+            return Task.WhenAll(subscribed.Select(h => h(eventData)));
         }
     }
 }
