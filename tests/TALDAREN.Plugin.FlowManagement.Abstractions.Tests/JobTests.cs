@@ -180,11 +180,12 @@ public class JobTests
     [InlineData(ActivityAction.Execute, "enter action execute exit")]
     [InlineData(ActivityAction.QueryExit, "enter execute action exit")]
     [InlineData(ActivityAction.Exit, "enter execute action exit")]
-    public async Task J7_ActionStep(ActivityAction action, string moments)
+    [InlineData(ActivityAction.Exit, "enter execute action exit", 50)]
+    public async Task J7_ActionStep(ActivityAction action, string moments, int delay = 0)
     {
         var host = new Host();
         var recorded = new List<string>();
-        var flow = host.Flow(new RecordingAction { Name = "Act", Alias = "Act", Action = action, Moments = recorded });
+        var flow = host.Flow(new RecordingAction { Name = "Act", Alias = "Act", Action = action, Moments = recorded, Delay = delay });
         flow.OnEnterAsync += (s, e) => { recorded.Add("enter"); return Task.CompletedTask; };
         flow.OnExecuteAsync += (s, e) => { recorded.Add("execute"); return Task.CompletedTask; };
         flow.OnExitAsync += (s, e) => { recorded.Add("exit"); return Task.CompletedTask; };

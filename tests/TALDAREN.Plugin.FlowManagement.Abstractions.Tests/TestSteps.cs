@@ -32,11 +32,14 @@ public class RecordingAction : ActionActivity
 {
     public List<string> Moments { get; set; }
     public bool Fail { get; set; }
+    public int Delay { get; set; }
 
-    protected override Task ExecuteActionAsync(ProcessflowEventArgs args)
+    protected override async Task ExecuteActionAsync(ProcessflowEventArgs args)
     {
+        await Task.Delay(Delay);
         Moments.Add("action");
-        return Fail ? Task.FromException(new InvalidOperationException("action failed")) : Task.CompletedTask;
+        if (Fail)
+            throw new InvalidOperationException("action failed");
     }
 }
 

@@ -91,13 +91,13 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
         /// </summary>
         /// <param name="args">参数</param>
         /// <returns>异步线程</returns>
-        public override Task ExitAsync(ProcessflowEventArgs args)
+        public override async Task ExitAsync(ProcessflowEventArgs args)
         {
             if (Action == ActivityAction.Exit)
             {
-                InvokeAsync(args);
+                await InvokeAsync(args).ConfigureAwait(false);
             }
-            return base.ExitAsync(args);
+            await base.ExitAsync(args).ConfigureAwait(false);
         }
 
         /// <summary>
