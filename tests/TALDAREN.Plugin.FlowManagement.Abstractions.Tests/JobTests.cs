@@ -120,11 +120,12 @@ public class JobTests
         var data = new DataSet();
         data.Tables.Add("T").Columns.Add("Qty", typeof(int));
         data.Tables["T"].Rows.Add(8);
-        var steps = new[] { "P", "NotP", "Tbl", "Xml", "Chosen", "Other" }.Select(n => (object)new BusinessActivity { Name = n, Alias = n });
+        var steps = new[] { "P", "NotP", "Big", "Tbl", "Xml", "Chosen", "Other" }.Select(n => (object)new BusinessActivity { Name = n, Alias = n });
         var flow = host.Flow(steps.Prepend(new ProbeActivity { Name = "Start", Alias = "S", Choice = "Chosen" }).Concat(new object[]
         {
             Host.Go("Start", "P", new PropertyCondition { Parameter = "Qty", Operator = PropertyOperator.大于等于, Value = "5" }),
             Host.Go("Start", "NotP", new PropertyCondition { Parameter = "Qty", Operator = PropertyOperator.大于等于, Value = "5", NOT = true }),
+            Host.Go("Start", "Big", new PropertyCondition { Parameter = "Qty", Operator = PropertyOperator.大于, Value = "10" }),
             Host.Go("Start", "Tbl", new TableCondition { PropertyName = "T.Qty", Operator = PropertyOperator.大于, Value = 5 }),
             Host.Go("Start", "Xml", new XMLCondition { Parameter = "Doc", XPath = "/r/i[@ok='1']" }),
             new ChoiceTransition("Start", "Chosen"),

@@ -59,6 +59,7 @@ public class RuleTests
         var args = new ProcessflowEventArgs { DataItems = new DataItemCollection { ApplicationData = new Sample(), ["Limit"] = new Sample { Count = 3 } } };
 
         Assert.Equal(ConditionResult.Valid, new PropertyCondition { Parameter = "", Property = "Count", Value = "3" }.Eval(args));
+        Assert.Equal(ConditionResult.Valid, new PropertyCondition { Parameter = "", Property = "Count", Operator = PropertyOperator.大于, Value = "2" }.Eval(args));
         Assert.Equal(ConditionResult.Valid, new PropertyCondition { Property = "Count", PropertyToCompare = "Count" }.Eval(args));
         Assert.Equal(ConditionResult.Valid, new PropertyCondition { Parameter = "Limit", Property = "Count", Operator = PropertyOperator.大于, PropertyToCompare = "Ratio" }.Eval(args));
     }

@@ -222,7 +222,7 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Conditions
             }
             else if (Operator == PropertyOperator.包含)
             {
-                num3 = comparable.ToString().ToLower().Contains(valueToCompare?.ToString().ToLower()) ? 0 : -1;
+                num3 = valueToCompare != null && comparable.ToString().ToLower().Contains(valueToCompare.ToString().ToLower()) ? 0 : -1;
             }
             else if (valueToCompare != null && valueToCompare.ToString() == "IsNullOrWhiteSpace")
             {
@@ -288,6 +288,10 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Conditions
             {
                 if (this.Value.ToString().ToLower() == "null")
                     result = null;
+                else if (int.TryParse(this.Value, out int i))
+                    result = i;
+                else if (float.TryParse(this.Value, out float f))
+                    result = f;
                 else
                     result = this.Value;
             }
