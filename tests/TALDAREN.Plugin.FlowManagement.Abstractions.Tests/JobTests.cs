@@ -211,6 +211,8 @@ public class JobTests
         Assert.Equal(2, probe.Read("list_Value[1].c"));
         Assert.Equal("z", probe.Read("dict_Value.x.y"));
         Assert.Equal(new { b = 5 }, probe.ReadProperty("obj_Value.a"));
+        Assert.Equal(6, probe.ReadProperty("own.b", new { b = 6 }));
+        Assert.Null(probe.ReadProperty("missing.a"));
         Assert.Equal(new bool?[] { true, false, true, null }, new[] { "1", "0", "true", "yes" }.Select(probe.ReadBool));
         Assert.Equal(new[] { "a_Value", "a_Value" }, new[] { "a", "a_Value" }.Select(probe.ToFlowItemKey));
     }

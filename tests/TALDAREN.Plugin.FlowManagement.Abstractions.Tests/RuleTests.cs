@@ -292,7 +292,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void GetFlowItemValue_LogsAnUnreadablePathAndKeepsTheRoot()
+    public void GetFlowItemValue_LogsAnUnreadablePathAndReadsNull()
     {
         var host = new Host();
         var probe = new ProbeActivity { Name = "P", Alias = "P" };
@@ -300,7 +300,7 @@ public class RuleTests
         var list = new List<int> { 1 };
         flow.DataItems["list_Value"] = list;
 
-        Assert.Same(list, probe.Read("list_Value[4]"));
+        Assert.Null(probe.Read("list_Value[4]"));
         Assert.True(host.Logs.Has("获取流程上下文异常"));
         Assert.Null(probe.Read("missing_Value.a"));
         Assert.Null(probe.Read(" "));

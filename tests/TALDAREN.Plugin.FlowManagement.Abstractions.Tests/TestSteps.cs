@@ -23,7 +23,7 @@ public class ProbeActivity : BusinessActivity
     }
 
     public object Read(string key) => GetFlowItemValue(key);
-    public object ReadProperty(string propertyName) => GetPropertyValue(null, propertyName);
+    public object ReadProperty(string propertyName, object appData = null) => GetPropertyValue(appData, propertyName);
     public bool? ReadBool(object input) => ToBoolOrNull(input);
 }
 

@@ -127,6 +127,7 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
                 catch (Exception ex)
                 {
                     Flow.Logger.LogExceptionMessage(ex, Name, LogLevel.Critical);
+                    throw;
                 }
             }
             //特定情况下需要屏蔽业务处理  工艺流动态屏蔽
@@ -378,6 +379,7 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
                     catch (Exception ex)
                     {
                         Flow.Logger.LogErrorMessage("获取流程上下文异常：" + ex.Message, Name, LogLevel.Error);
+                        value = null;
                     }
                 }
             }
@@ -390,14 +392,14 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
             var sourceType = props.Length > 0 ? props[0] : string.Empty;
             var propKey = props.Length > 1 ? props[1] : string.Empty;
 
-            appData = Flow.DataItems[sourceType];
+            appData ??= Flow.DataItems[sourceType];
             object value = null;
             if (string.IsNullOrEmpty(propKey))
             {
                 value = appData;
                 return value;
             }
-            value = appData.GetType().InvokeMember(propKey,
+            value = appData?.GetType().InvokeMember(propKey,
                         System.Reflection.BindingFlags.GetProperty,
                         null,
                         appData,
@@ -424,11 +426,11 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
 
         protected virtual string SafeSubstring(string str, int startIndex, int maxLength)
         {
-            if (str?.Length > maxLength)
+            if (str?.Length > startIndex + maxLength)
             {
-                return str.Substring(0, maxLength);
+                return str.Substring(startIndex, maxLength);
             }
-            return str;
+            return startIndex > 0 ? str?.Substring(Math.Min(startIndex, str.Length)) : str;
         }
 
         //存储流程代码的异常计数
