@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
@@ -89,7 +90,7 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
         /// <summary>
         /// 临时缓存流程拼音
         /// </summary>
-        private static Dictionary<String, String> procNamePinyins = new Dictionary<string, string>();
+        private static ConcurrentDictionary<String, String> procNamePinyins = new ConcurrentDictionary<string, string>();
 
         public async override Task ProcessAsync(ProcessflowEventArgs args)
         {
