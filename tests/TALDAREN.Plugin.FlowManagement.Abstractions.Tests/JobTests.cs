@@ -104,6 +104,7 @@ public class JobTests
 
         Assert.Equal(ProcessflowStatus.Finished, flow.Instance.FlowTag);
         Assert.NotNull(flow.Instance.EndTime);
+        Assert.Equal(FlowItemStatus.Completed, flow.Instance.FlowItems.Single(i => i.TaskID == flow.CurrentTaskId).TaskStat);
         Assert.Equal((FlowItemStatus.ForceFinish, (short)1), (open.TaskStat, open.AutoFinish));
         Assert.NotNull(open.FinishTime);
         Assert.Equal(new[] { "keep" }, flow.Instance.ExtAttributes.Select(a => a.Key));
@@ -151,8 +152,8 @@ public class JobTests
         await flow.RunAsync("PS");
 
         FlowItem Item(string name) => flow.Instance.FlowItems.Single(i => i.TaskName == name);
-        Assert.Equal(("00-系统:2", "系统", "系统"), (Item("A1").LevelCode, Item("A1").KeyInfo, Item("A1").KeyLabel));
-        Assert.Equal("00-系统:3", Item("A2").LevelCode);
+        Assert.Equal(("00-系统:3", "系统", "系统"), (Item("A1").LevelCode, Item("A1").KeyInfo, Item("A1").KeyLabel));
+        Assert.Equal("00-系统:4", Item("A2").LevelCode);
         Assert.True(Item("PE").TaskID > Item("A2").TaskID);
         Assert.Equal(("00", "K", "L"), (Item("After").LevelCode, Item("After").KeyInfo, Item("After").KeyLabel));
     }

@@ -191,6 +191,21 @@ public class RuleTests
     }
 
     [Fact]
+    public async Task BusinessProcessflow_WarnsOfNoHoldingTransitionBeforeItsLoggerWasRead()
+    {
+        var host = new Host();
+        var flow = new BusinessProcessflow(Host.Builder(new BusinessActivity { Name = "S", Alias = "S" }, new BusinessActivity { Name = "T", Alias = "T" }, Host.Go("S", "T")));
+        var instance = new FlowInstance("1") { FlowTag = ProcessflowStatus.Disabled };
+        instance.FlowItems.Add(new FlowItem { TaskID = 1, TaskStat = FlowItemStatus.Finished });
+        flow.CurrentTaskId = 1;
+        flow.DataItems["IServiceProvider"] = host.Services;
+        flow.DataItems.FlowInstance = instance;
+
+        Assert.Equal("", await flow.RunAsync("S"));
+        Assert.True(host.Logs.Has("没有任何迁移条件成立"));
+    }
+
+    [Fact]
     public void BusinessActivity_ValidateRejectsStepWithoutNameOrAlias()
     {
         var builder = Host.Builder(new BusinessActivity { Name = "NoAlias" }, new BusinessActivity { Alias = "NoName" }, new BusinessActivity { Name = "Ok", Alias = "Ok" });

@@ -149,7 +149,7 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness
             {
                 if (this.Instance != null)
                 {
-                    if (currentTask == null)
+                    if (currentTask == null || currentTask.TaskID != this.CurrentTaskId)
                     {
                         currentTask = Instance.FlowItems.Where(t => t.TaskID == this.CurrentTaskId).Single();
                     }
@@ -243,7 +243,7 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness
                     //如果节点在实例表没有，此处也会报错
                     if (!(Instance.FlowItems.Where(t => t.TaskSeq == CurrentTask.TaskSeq && (int)t.TaskStat < 3).Count() > 0))
                     {
-                        _logger.LogWarning("没有任何迁移条件成立！");
+                        Logger.LogWarning("没有任何迁移条件成立！");
                     }
                 }
             }
