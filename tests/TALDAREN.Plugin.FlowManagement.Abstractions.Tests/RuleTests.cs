@@ -366,6 +366,8 @@ public class RuleTests
         { 7, 1, 7 },
         { 2.5d, 2, 2.5m },
         { 1.25f, 2, 1.25m },
+        { 1e-7d, 2, 0.0000001m },
+        { double.NaN, 0, "NaN" },
         { new DateTime(2026, 1, 2), 3, new DateTime(2026, 1, 2) },
         { Guid.Empty, 4, Guid.Empty },
         { "s", 0, "s" },

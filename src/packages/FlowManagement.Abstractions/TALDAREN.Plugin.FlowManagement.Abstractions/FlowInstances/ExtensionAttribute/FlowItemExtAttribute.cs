@@ -108,10 +108,10 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowInstances
                 DiscKey = 1;
                 IntegerValue = (int)value;
             }
-            else if (value is double || value is float || value is decimal)
+            else if (value is decimal || (value is double || value is float) && Math.Abs(Convert.ToDouble(value)) < (double)decimal.MaxValue)
             {
                 DiscKey = 2;
-                DoubleValue = decimal.Parse(value.ToString());
+                DoubleValue = Convert.ToDecimal(value);
             }
             else if (value is DateTime)
             {
