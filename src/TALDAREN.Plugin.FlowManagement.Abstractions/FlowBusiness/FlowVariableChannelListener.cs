@@ -82,7 +82,10 @@ public class FlowVariableChannelListener : IVariableChannelListener
     /// <returns></returns>
     public IDisposable CreateChannel(string name, bool waitListener, TimeSpan timeout, HashSet<string> variableFilter)
     {
-        _variableFilter = variableFilter;
+        if (this.Token == null)
+        {
+            _variableFilter = variableFilter;
+        }
         return this.Token ??= _variableDataCache.CreateChannel(name, this, waitListener: waitListener, timeout: timeout, variableFilter: variableFilter);
     }
 }

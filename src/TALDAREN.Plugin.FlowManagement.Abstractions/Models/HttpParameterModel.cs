@@ -98,9 +98,9 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.Models
                     case FlowParameterDataType.String:
                         {
                             var strValue = originalValue.ToString()!;
-                            if (strValue.StartsWith("\"") && strValue.EndsWith("\""))
+                            if (strValue.Length > 1 && strValue.StartsWith("\"") && strValue.EndsWith("\""))
                                 return strValue.Substring(1, strValue.Length - 2);
-                            if (strValue.StartsWith("'") && strValue.EndsWith("'"))
+                            if (strValue.Length > 1 && strValue.StartsWith("'") && strValue.EndsWith("'"))
                                 return strValue.Substring(1, strValue.Length - 2);
                             return originalValue;
                         }

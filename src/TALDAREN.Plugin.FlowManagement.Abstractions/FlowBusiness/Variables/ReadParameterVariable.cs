@@ -103,6 +103,6 @@ public class ReadParameterVariables : Collection<ReadParameterVariable>
 
     public virtual void Add(ReadParameterVariable parameterVariable)
     {
-        Items.AddIfNotContains(o => o.VariableName == parameterVariable.VariableName, () => parameterVariable);
+        Items.AddIfNotContains(o => string.Equals(o.VariableName, parameterVariable.VariableName, StringComparison.InvariantCultureIgnoreCase), () => parameterVariable);
     }
 }

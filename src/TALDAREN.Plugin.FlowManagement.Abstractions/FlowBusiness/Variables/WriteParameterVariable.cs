@@ -136,6 +136,6 @@ public class WriteParameterVariables : Collection<WriteParameterVariable>
 
     public virtual void Add(WriteParameterVariable parameterVariable)
     {
-        Items.AddIfNotContains(o => o.WriteVariableName == parameterVariable.WriteVariableName, () => parameterVariable);
+        Items.AddIfNotContains(o => string.Equals(o.WriteVariableName, parameterVariable.WriteVariableName, StringComparison.InvariantCultureIgnoreCase), () => parameterVariable);
     }
 }
