@@ -58,9 +58,9 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.Enums
                     return $"Nullable<{typename}>";
                 }
             }
-            var tpx = this.GenericTypeName(type.Name);
-            var tp = this.GetTypeName(type.GenericTypeArguments.Single());
-            return tpx.Replace("_Type_", tp);
+            var genericName = this.GenericTypeName(type.Name);
+            var argumentName = this.GetTypeName(type.GenericTypeArguments.Single());
+            return genericName.Replace("_Type_", argumentName);
         }
 
         protected virtual string GenericTypeName(string name)

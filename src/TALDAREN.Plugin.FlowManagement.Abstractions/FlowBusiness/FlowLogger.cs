@@ -61,7 +61,7 @@ public class FlowLogger : IFlowLogger, ILogger
         {
             _logger.Log(logLevel, eventId, state, exception, formatter);
         }
-        else if (EnableDebugLog || (DebugLogger.TryGetValue(CategoryName, out var get) && get))
+        else if (EnableDebugLog || (DebugLogger.TryGetValue(CategoryName, out var enabled) && enabled))
         {
             _logger.Log(logLevel, eventId, state, exception, formatter);
         }

@@ -120,11 +120,11 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowInstances
         {
             string guid = Guid.NewGuid().ToString();
             var tid = guid.Substring(0, guid.Length - ProcID.Length) + ProcID;
-            if (!Guid.TryParse(tid, out Guid procId))
+            if (!Guid.TryParse(tid, out Guid traceId))
             {
                 return Guid.NewGuid();
             }
-            return procId;
+            return traceId;
         }
     }
 }

@@ -54,9 +54,9 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
             switch (WaitMode)
             {
                 case WaitMode.FirstEntry:
-                    var ad = Interlocked.Increment(ref _canEnter);
+                    var entered = Interlocked.Increment(ref _canEnter);
 
-                    if (ad == 1)
+                    if (entered == 1)
                     {
                         _semaphore.Release();
                     }
@@ -65,14 +65,14 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
                         canEnter = false;
                     }
 
-                    if (ad == _transitionCount)
+                    if (entered == _transitionCount)
                     {
                         Interlocked.Exchange(ref _canEnter, 0);
                     }
                     break;
                 case WaitMode.AllArrive:
-                    var ax = Interlocked.Increment(ref _canEnter);
-                    if (ax == _transitionCount)
+                    var arrived = Interlocked.Increment(ref _canEnter);
+                    if (arrived == _transitionCount)
                     {
                         _semaphore.Release();
                         Interlocked.Exchange(ref _canEnter, 0);
@@ -127,11 +127,11 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
             return base.ExitAsync(args);
         }
 
-        public override string[] AllSubflowCode(string _currentLevel)
+        public override string[] AllSubflowCode(string currentLevel)
         {
-            var parentLevel = ParallelHelper.GetParentLevel(_currentLevel!);
-            var current_key = ParallelHelper.GetCurrentKey(_currentLevel!);
-            parentLevel = string.Format("{0}-{1}:", parentLevel, current_key);
+            var parentLevel = ParallelHelper.GetParentLevel(currentLevel!);
+            var currentKey = ParallelHelper.GetCurrentKey(currentLevel!);
+            parentLevel = string.Format("{0}-{1}:", parentLevel, currentKey);
             var instanceFlowItem = ((BusinessProcessflow)Owner!).Instance.FlowItems;
             var systemRecords = instanceFlowItem.OrderByDescending((FlowItem t) => t.TaskID).Where((FlowItem t) => t.PartName == "系统");
             int start = 0;
@@ -139,18 +139,18 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
             {
                 start = systemRecords.ElementAt(0).TaskID;
             }
-            var levels = (from t in (IEnumerable<FlowItem>)instanceFlowItem
-                          where t.TaskID >= start && t.TaskStat != FlowItemStatus.节点终止 && t.LevelCode != null && t.LevelCode.Length == _currentLevel.Length && SafeSubstring(t.LevelCode, 0, parentLevel.Length) == parentLevel
+            var levels = (from t in instanceFlowItem
+                          where t.TaskID >= start && t.TaskStat != FlowItemStatus.节点终止 && t.LevelCode != null && t.LevelCode.Length == currentLevel.Length && SafeSubstring(t.LevelCode, 0, parentLevel.Length) == parentLevel
                           select t.LevelCode).Distinct();
             var result = levels.ToArray();
-            Flow.Logger.LogMessage($"CurrentLevel={_currentLevel}，ParentLevel={parentLevel}，CurrentKey={current_key}，Subflows={string.Join(",", result)}", Name, Microsoft.Extensions.Logging.LogLevel.Information);
+            Flow.Logger.LogMessage($"CurrentLevel={currentLevel}，ParentLevel={parentLevel}，CurrentKey={currentKey}，Subflows={string.Join(",", result)}", Name, Microsoft.Extensions.Logging.LogLevel.Information);
             return result;
         }
 
-        public override DictionaryEntry GetParentInfo(string _currentLevel)
+        public override DictionaryEntry GetParentInfo(string currentLevel)
         {
-            var _parentLevelCode = ParallelHelper.GetParentLevel(_currentLevel);
-            var item = (((BusinessProcessflow)Owner!).DataItems.FlowTrack as List<FlowItem>)!.OrderByDescending((t) => t.TaskID).Where((FlowItem t) => t.LevelCode == _parentLevelCode).First();
+            var parentLevelCode = ParallelHelper.GetParentLevel(currentLevel);
+            var item = (((BusinessProcessflow)Owner!).DataItems.FlowTrack as List<FlowItem>)!.OrderByDescending((t) => t.TaskID).Where((FlowItem t) => t.LevelCode == parentLevelCode).First();
             return new(item.KeyInfo ?? "", item.KeyLabel ?? "");
         }
 

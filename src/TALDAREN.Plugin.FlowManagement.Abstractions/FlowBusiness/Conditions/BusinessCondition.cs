@@ -54,12 +54,12 @@ public class BusinessCondition : Condition
     /// </summary>
     protected string getExpression(params object[] args)
     {
-        string var = this.ExpressionMask;
+        string mask = this.ExpressionMask;
         if (this.NOT)
         {
-            var = string.Format("!({0})", this.ExpressionMask);
+            mask = string.Format("!({0})", this.ExpressionMask);
         }
-        return string.Format(var, args);
+        return string.Format(mask, args);
     }
 
     /// <summary>

@@ -77,10 +77,10 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Conditions
                     return this.NOTOperator(ConditionResult.Invalid);
                 }
 
-                List<String> TaskChoice = new List<String>(flowItem.Choice.Split('|'));
+                List<String> taskChoices = new List<String>(flowItem.Choice.Split('|'));
                 if (!_finished)
                 {
-                    if (flowItem.TaskStat != FlowItemStatus.HistoryData && !TaskChoice.Contains(_choice))
+                    if (flowItem.TaskStat != FlowItemStatus.HistoryData && !taskChoices.Contains(_choice))
                     {
                         return this.NOTOperator(ConditionResult.Invalid);
                     }

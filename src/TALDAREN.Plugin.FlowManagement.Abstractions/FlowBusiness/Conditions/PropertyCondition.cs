@@ -145,17 +145,17 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Conditions
             else
                 item = args.DataItems[this.Parameter];
 
-            object p2 = null;
+            object propertyValue = null;
 
             if (string.IsNullOrEmpty(Property))
             {
-                p2 = item;
+                propertyValue = item;
             }
             else
             {
                 try
                 {
-                    p2 = item.GetType().InvokeMember(Property, BindingFlags.GetProperty, null, item, null);
+                    propertyValue = item.GetType().InvokeMember(Property, BindingFlags.GetProperty, null, item, null);
                 }
                 catch (Exception ex)
                 {
@@ -166,114 +166,114 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Conditions
 
             if (valueToCompare?.GetType() == typeof(int))
             {
-                if (p2 == null)
-                    p2 = 0;
+                if (propertyValue == null)
+                    propertyValue = 0;
                 else
                 {
                     int i;
-                    if (int.TryParse(p2.ToString(), out i))
+                    if (int.TryParse(propertyValue.ToString(), out i))
                     {
-                        p2 = i;
+                        propertyValue = i;
                     }
                     else
                     {
                         float j;
                         if (float.TryParse(valueToCompare.ToString(), out j))
                             valueToCompare = j;
-                        if (float.TryParse(p2.ToString(), out j))
-                            p2 = j;
+                        if (float.TryParse(propertyValue.ToString(), out j))
+                            propertyValue = j;
                     }
                 }
             }
             else if (valueToCompare?.GetType() == typeof(float))
             {
-                if (p2 == null)
-                    p2 = 0f;
+                if (propertyValue == null)
+                    propertyValue = 0f;
                 else
                 {
                     float j;
-                    if (float.TryParse(p2.ToString(), out j))
+                    if (float.TryParse(propertyValue.ToString(), out j))
                     {
-                        p2 = j;
+                        propertyValue = j;
                     }
                 }
             }
             else if (valueToCompare?.GetType() == typeof(bool))
             {
-                if (p2 == null)
-                    p2 = false;
+                if (propertyValue == null)
+                    propertyValue = false;
                 else
                 {
                     bool v;
-                    if (bool.TryParse(p2.ToString(), out v))
+                    if (bool.TryParse(propertyValue.ToString(), out v))
                     {
-                        p2 = v;
+                        propertyValue = v;
                     }
                 }
             }
 
-            int num3;
-            if (!(p2 is IComparable comparable))
+            int compareResult;
+            if (!(propertyValue is IComparable comparable))
             {
                 if (valueToCompare == null || valueToCompare != null && valueToCompare.ToString() == "IsNullOrWhiteSpace")
-                    num3 = 0;
+                    compareResult = 0;
                 else
-                    num3 = -1;
+                    compareResult = -1;
             }
             else if (Operator == PropertyOperator.包含)
             {
-                num3 = valueToCompare != null && comparable.ToString().ToLower().Contains(valueToCompare.ToString().ToLower()) ? 0 : -1;
+                compareResult = valueToCompare != null && comparable.ToString().ToLower().Contains(valueToCompare.ToString().ToLower()) ? 0 : -1;
             }
             else if (valueToCompare != null && valueToCompare.ToString() == "IsNullOrWhiteSpace")
             {
-                num3 = (comparable.ToString().IsNullOrWhiteSpace() ? 0 : -1);
+                compareResult = (comparable.ToString().IsNullOrWhiteSpace() ? 0 : -1);
             }
             else if (valueToCompare != null && valueToCompare.ToString().Equals(comparable.ToString(), StringComparison.OrdinalIgnoreCase))
             {
-                num3 = 0;
+                compareResult = 0;
             }
             else if (comparable.GetType() == typeof(bool))
             {
-                num3 = comparable.ToString().ToLower().Equals(valueToCompare?.ToString().ToLower()) ? 0 : -1;
+                compareResult = comparable.ToString().ToLower().Equals(valueToCompare?.ToString().ToLower()) ? 0 : -1;
             }
             else
             {
                 try
                 {
-                    num3 = comparable.CompareTo(valueToCompare);
+                    compareResult = comparable.CompareTo(valueToCompare);
                 }
                 catch (Exception ex)
                 {
-                    num3 = comparable.ToString().ToLower().Equals(valueToCompare?.ToString().ToLower()) ? 0 : -1;
+                    compareResult = comparable.ToString().ToLower().Equals(valueToCompare?.ToString().ToLower()) ? 0 : -1;
                 }
             }
 
             //执行属性匹对。
 
-            ConditionResult p3 = ConditionResult.Invalid;
-            if (num3 == 0)
+            ConditionResult result = ConditionResult.Invalid;
+            if (compareResult == 0)
             {
                 if (this.Operator == PropertyOperator.等于 || this.Operator == PropertyOperator.大于等于 || this.Operator == PropertyOperator.小于等于 || this.Operator == PropertyOperator.包含)
                 {
-                    p3 = ConditionResult.Valid;
+                    result = ConditionResult.Valid;
                 }
             }
-            else if (num3 > 0)
+            else if (compareResult > 0)
             {
                 if (this.Operator == PropertyOperator.不等于 || this.Operator == PropertyOperator.大于等于 || this.Operator == PropertyOperator.大于)
                 {
-                    p3 = ConditionResult.Valid;
+                    result = ConditionResult.Valid;
                 }
             }
-            else if (num3 < 0)
+            else if (compareResult < 0)
             {
                 if (Operator == PropertyOperator.不等于 || Operator == PropertyOperator.小于 || Operator == PropertyOperator.小于等于)
                 {
-                    p3 = ConditionResult.Valid;
+                    result = ConditionResult.Valid;
                 }
             }
             //进行非运算。
-            return this.NOTOperator(p3);
+            return this.NOTOperator(result);
         }
         /// <summary>
         /// 获取用于判断的数值。

@@ -69,7 +69,7 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Conditions
                 throw new Exception(String.Format("加载在流程的数据不存在属性({0})", this._name));
             }
             string value = null;
-            string expyression = null;
+            string expression = null;
             if (_value.GetType() == typeof(string) && _value.ToString().ToLower() == "null")
             {
                 if (_op != PropertyOperator.Equal && _op != PropertyOperator.NoEqual)
@@ -77,8 +77,8 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Conditions
                     throw new Exception("Null值只支持等于或不等于操作!");
                 }
                 string operator1 = this._op == PropertyOperator.Equal ? "" : "Not";
-                expyression = String.Format("{0} Is {1} Null", colname, operator1);
-                if (table.Select(expyression).Length == 1)
+                expression = String.Format("{0} Is {1} Null", colname, operator1);
+                if (table.Select(expression).Length == 1)
                 {
                     return this.NOTOperator(ConditionResult.Valid);
                 }
@@ -101,13 +101,13 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Conditions
             }
             if (this._op == PropertyOperator.包含)
             {
-                expyression = String.Format("{0} like '%{1}%'", colname, _value.ToString().Replace("'", "''"));
+                expression = String.Format("{0} like '%{1}%'", colname, _value.ToString().Replace("'", "''"));
             }
             else
             {
-                expyression = String.Format("{0} {1} {2}", colname, OperatorHelper.Operator(this._op), value);
+                expression = String.Format("{0} {1} {2}", colname, OperatorHelper.Operator(this._op), value);
             }
-            if ((int)table.Compute(String.Format("COUNT({0})", colname), expyression) == 1)
+            if ((int)table.Compute(String.Format("COUNT({0})", colname), expression) == 1)
             {
                 return this.NOTOperator(ConditionResult.Valid);
             }
