@@ -241,7 +241,7 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness
                 if (nextActivity != null && nextActivity.Count > 0)
                 {
                     //如果节点在实例表没有，此处也会报错
-                    if (!(Instance.FlowItems.Where(t => t.TaskSeq == CurrentTask.TaskSeq && (int)t.TaskStat < 3).Count() > 0))
+                    if (!(Instance.FlowItems.Where(t => t.TaskSeq == CurrentTask.TaskSeq && t.TaskStat < FlowItemStatus.Completed).Count() > 0))
                     {
                         Logger.LogWarning("没有任何迁移条件成立！");
                     }
@@ -264,7 +264,7 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness
             Instance.EndTime ??= DateTime.Now;
             Instance.FlowTag = ProcessflowStatus.Finished;
             //流程结束，自动结束步骤未完成实例
-            foreach (FlowItem item in Instance.FlowItems.Where(t => t.AutoFinish == 0 && (int)t.TaskStat < (int)FlowItemStatus.Completed && t.TaskID != this.CurrentTaskId && t.EnableCalculate == 1))
+            foreach (FlowItem item in Instance.FlowItems.Where(t => t.AutoFinish == 0 && t.TaskStat < FlowItemStatus.Completed && t.TaskID != this.CurrentTaskId && t.EnableCalculate == 1))
             {
                 item.AutoFinish = 1;
                 item.TaskStat = FlowItemStatus.ForceFinish;

@@ -64,11 +64,10 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness
         {
             get
             {
-                foreach (BusinessProperty fcv in Items)
+                foreach (BusinessProperty property in Items)
                 {
-                    string tbName = fcv.Name;
-                    if (string.Equals(tbName, name, StringComparison.InvariantCultureIgnoreCase))
-                        return fcv;
+                    if (string.Equals(property.Name, name, StringComparison.InvariantCultureIgnoreCase))
+                        return property;
                 }
                 return null;
             }

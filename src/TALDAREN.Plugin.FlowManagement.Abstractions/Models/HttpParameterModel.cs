@@ -146,9 +146,9 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.Models
                 return true;
             if ((value.ToLower() == bool.TrueString.ToLower()) || (value.ToLower() == bool.FalseString.ToLower()))
                 return true;
-            if (int.TryParse(value, out var intValue))
+            if (int.TryParse(value, out _))
                 return true;
-            if (float.TryParse(value, out var floatValue))
+            if (float.TryParse(value, out _))
                 return true;
             return false;
         }

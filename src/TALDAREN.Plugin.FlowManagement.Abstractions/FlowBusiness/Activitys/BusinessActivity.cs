@@ -393,18 +393,15 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
             var propKey = props.Length > 1 ? props[1] : string.Empty;
 
             appData ??= Flow.DataItems[sourceType];
-            object value = null;
             if (string.IsNullOrEmpty(propKey))
             {
-                value = appData;
-                return value;
+                return appData;
             }
-            value = appData?.GetType().InvokeMember(propKey,
+            return appData?.GetType().InvokeMember(propKey,
                         System.Reflection.BindingFlags.GetProperty,
                         null,
                         appData,
                         null);
-            return value;
         }
 
 

@@ -40,7 +40,7 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
         {
             get
             { 
-                return new SortedList() { { ("系统"),("系统")} }; 
+                return new SortedList() { { "系统", "系统" } }; 
             }
         }
 
@@ -55,7 +55,6 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
                 {
                     return "00";
                 }
-                var taskid = Flow.CurrentTaskId;
                 var item = Flow.CurrentTask;
                 if(item == null)
                 {

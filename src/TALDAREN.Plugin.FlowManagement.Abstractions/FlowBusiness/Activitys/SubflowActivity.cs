@@ -90,19 +90,11 @@ namespace TALDAREN.Plugin.FlowManagement.Abstractions.FlowBusiness.Activitys
                 PartName = "System",
                 LevelCode = e.LevelCode,
             };
-            var CurrentTask = ((BusinessProcessflow)Owner!).CurrentTask;
-            var key = CurrentTask.KeyInfo ?? "";
-            var label = CurrentTask.KeyLabel ?? "";
-            var eKey = e.LevelKey ?? key;
-            var eLabel = e.LevelLabel ?? label;
-            flowItem.KeyInfo = eKey;
-            flowItem.KeyLabel = eLabel;
+            var currentTask = ((BusinessProcessflow)Owner!).CurrentTask;
+            flowItem.KeyInfo = e.LevelKey ?? currentTask.KeyInfo ?? "";
+            flowItem.KeyLabel = e.LevelLabel ?? currentTask.KeyLabel ?? "";
 
             Flow.AddTask(new FlowItem[] { flowItem }, this);
-            BusinessEventArgs businessEventArgs = new BusinessEventArgs(e)
-            {
-                Processflow = Owner as BusinessProcessflow
-            };
             ParentCaseID = ((BusinessProcessflow)Owner!).CaseId;
             ParentInstanceName = ((BusinessProcessflow)Owner!).Instance.ProcName;
             ParentTask = flowItem.TaskID;

@@ -17,16 +17,13 @@ public class SortableTransitionComparer : IComparer<System.Collections.Dictionar
     /// <returns></returns>
     public int Compare(System.Collections.DictionaryEntry x, System.Collections.DictionaryEntry y)
     {
-        System.Collections.DictionaryEntry testx = x;
-        System.Collections.DictionaryEntry testy = y;
-
         bool bIsXSortable = false;
         bool bIsYSortable = false;
-        if (testx.Value is SortableTransition)
+        if (x.Value is SortableTransition)
         {
             bIsXSortable = true;
         }
-        if (testy.Value is SortableTransition)
+        if (y.Value is SortableTransition)
         {
             bIsYSortable = true;
         }
@@ -44,8 +41,8 @@ public class SortableTransitionComparer : IComparer<System.Collections.Dictionar
             return -1;
         }
 
-        SortableTransition st = testx.Value as SortableTransition;
-        SortableTransition st2 = testy.Value as SortableTransition;
+        SortableTransition st = x.Value as SortableTransition;
+        SortableTransition st2 = y.Value as SortableTransition;
         return st.CompareTo(st2);
     }
 
